@@ -4,6 +4,8 @@ using System.Globalization;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(GBGravity.GravityMod), "GB Gravity", "1.0.0", "GBGravity")]
+
 namespace GBGravity
 {
     // Scales the world's gravity by a hotkey-cycled multiplier.
