@@ -54,7 +54,7 @@ namespace GBGravity.Tests
         [Fact]
         public void StartNamesTheKeysAndNormalGravity()
         {
-            File.WriteAllText("UserData/MelonPreferences.cfg", "");
+            // No settings file: every entry keeps its default.
             mod = new GravityMod();
             mod.OnInitializeMelon();
             Assert.Contains("[GB Gravity] GB Gravity ready. G = next preset, R = reset, equals / minus = fine tune. Normal gravity is -9.81", output.ToString());
