@@ -63,9 +63,9 @@ namespace GBGravity
 
             if (!legacyBroken)
             {
-                // The name is matched case-insensitively, so "g" becomes KeyCode.G. The first
-                // exception here turns the legacy path off for all keys from then on.
-                try { return Input.GetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), key, true)); }
+                // The name is matched case-insensitively, so "g" becomes KeyCode.G; a name that is no
+                // key code is not pressed. The first exception here turns the legacy path off for all keys.
+                try { KeyCode code; return Enum.TryParse(key, true, out code) && Input.GetKeyDown(code); }
                 catch (Exception) { legacyBroken = true; }
             }
             return false;

@@ -185,9 +185,10 @@ namespace GBGravity.Tests
         [Fact]
         public void HotkeysComeThroughTheKeyboardOrTheLegacyInput()
         {
-            Start("WeakerKey = \"t\"\n");
+            Start("WeakerKey = \"t\"\nResetKey = \"nokey\"\n");
             Assert.Contains("Gravity: Moon", Press(KeyCode.G));
-            // The keyboard stand-in has no tKey, so T comes through the legacy Input.
+            // The keyboard stand-in has no tKey, so T comes through the legacy Input, even with a
+            // key name that is no key code.
             Assert.Contains("Gravity: Custom (0.25x)", Press(KeyCode.T));
             Keyboard.current = null;
             Assert.Contains("Gravity: Float", Press(KeyCode.G));
