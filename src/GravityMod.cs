@@ -63,7 +63,7 @@ namespace GBGravity
                     multipliers.Add(v);
                     // The fallback number counts only values that parsed. For "1,x,2" with no
                     // names, the labels are "Preset 1" and "Preset 2".
-                    labels.Add(i < names.Length && names[i].Trim().Length > 0 ? names[i].Trim() : "Preset " + (multipliers.Count));
+                    labels.Add(i < names.Length && names[i].Trim().Length > 0 ? names[i].Trim() : "Preset " + multipliers.Count);
                 }
             }
             // If no value parses, fall back to a single 1x preset so cycling still works.
